@@ -183,6 +183,7 @@ namespace Timberborn.GameAnalytics.Tests
                 costlyPath
             });
             Loaded(scene).Update();
+            // The next frame falls within the interval and sends nothing.
             scene.Update();
 
             Assert.Equal(new Dictionary<string, object>
