@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Timberborn.Analytics;
-using Timberborn.BaseComponentSystem;
 using Timberborn.Beavers;
 using Timberborn.Bots;
 using Timberborn.Buildings;
@@ -114,7 +113,7 @@ namespace Timberborn.GameAnalytics
     /// </summary>
     private static bool IsTimeToSend(DateTime lastTimeSent)
     {
-      return (DateTime.Now - lastTimeSent).TotalMinutes > (double) GameSnapshotReporter.SendIntervalInMinutes;
+      return (DateTime.Now - lastTimeSent).TotalMinutes > GameSnapshotReporter.SendIntervalInMinutes;
     }
 
     private void SendSnapshot()
@@ -126,13 +125,13 @@ namespace Timberborn.GameAnalytics
       this._event.AddParameter(GameSnapshotReporter.CycleKey, this._gameCycleService.Cycle);
       this._event.AddParameter(GameSnapshotReporter.DayKey, this._gameCycleService.CycleDay);
       // Food is the sum of total stock over every good in the Food group. An empty group gives 0.
-      this._event.AddParameter(GameSnapshotReporter.FoodCountKey, this._goodService.GetGoodsForGroup(GameSnapshotReporter.ResourcesFoodGroupID).Sum<string>(new Func<string, int>(this.GetTotalStock)));
+      this._event.AddParameter(GameSnapshotReporter.FoodCountKey, this._goodService.GetGoodsForGroup(GameSnapshotReporter.ResourcesFoodGroupID).Sum(this.GetTotalStock));
       this._event.AddParameter(GameSnapshotReporter.GearsCountKey, this.GetTotalStock(GameSnapshotReporter.ResourcesGearsID));
       this._event.AddParameter(GameSnapshotReporter.LogCountKey, this.GetTotalStock(GameSnapshotReporter.ResourcesLogID));
       this._event.AddParameter(GameSnapshotReporter.PlanksCountKey, this.GetTotalStock(GameSnapshotReporter.ResourcesPlankID));
       this._event.AddParameter(GameSnapshotReporter.SciencePointsKey, this._scienceService.SciencePoints);
       this._event.AddParameter(GameSnapshotReporter.WaterCountKey, this.GetTotalStock(GameSnapshotReporter.ResourcesWaterID));
-      this._analyticsManager.SendEvent((AnalyticsEvent) this._event);
+      this._analyticsManager.SendEvent(this._event);
     }
 
     private int GetTotalStock(string resourceID)
@@ -146,14 +145,14 @@ namespace Timberborn.GameAnalytics
     /// </summary>
     private int GetBuildingsCount()
     {
-      return this._entityComponentRegistry.GetEnabled<BuildingSpec>().Count<BuildingSpec>((Func<BuildingSpec, bool>) (building =>
+      return this._entityComponentRegistry.GetEnabled<BuildingSpec>().Count(building =>
       {
         // No PathSpec component means an ordinary building, which is always counted.
-        if (!((UnityEngine.Object) ((BaseComponent) building).GetComponentFast<PathSpec>() != (UnityEngine.Object) null))
+        if (!building.GetComponentFast<PathSpec>())
           return true;
         // Path pieces count only when they have at least one cost entry.
         return building.BuildingCost.Count > 0;
-      }));
+      });
     }
   }
 }

@@ -63,7 +63,7 @@ namespace Timberborn.GameAnalytics
         this._event.AddParameter(GraphicSettingsReporter.FrameRateLimitKey, frameRateLimit.Value);
       // Unlike the snapshot, this send skips the mods check, so it is reported for modded games
       // too.
-      this._analyticsManager.SendEventIgnoringModsCheck((AnalyticsEvent) this._event);
+      this._analyticsManager.SendEventIgnoringModsCheck(this._event);
     }
   }
 }

@@ -33,7 +33,7 @@ namespace Timberborn.GameAnalytics
     public void Load()
     {
       // Registering with the event bus is what makes the [OnEvent] handler below receive events.
-      this._eventBus.Register((object) this);
+      this._eventBus.Register(this);
       // The event is created after registration. A weather-start event published between these two
       // lines would reach the handler while _event is still null.
       this._event = this._gameAnalyticsEventFactory.Create(HazardousWeatherStartedReporter.HazardousWeatherStartedEventKey);
@@ -51,7 +51,7 @@ namespace Timberborn.GameAnalytics
       // The duration is read from the service when the event arrives, not from the event itself.
       // The service must therefore already hold the new weather's duration at this point.
       this._event.AddParameter(HazardousWeatherStartedReporter.HazardousWeatherDurationKey, this._hazardousWeatherService.HazardousWeatherDuration);
-      this._analyticsManager.SendEvent((AnalyticsEvent) this._event);
+      this._analyticsManager.SendEvent(this._event);
     }
   }
 }

@@ -134,7 +134,7 @@ namespace Timberborn.GameAnalytics
     {
       // Factions that need no unlocking are not in UnlockableFactions, so they never appear in
       // this list.
-      return string.Join(NewGameStartedReporter.FactionsSeparator, this._factionSpecService.UnlockableFactions.Where<UnlockableFactionSpec>((System.Func<UnlockableFactionSpec, bool>) (unlockableFaction => !this._factionUnlockingService.IsLocked((ComponentSpec) unlockableFaction))).Select<UnlockableFactionSpec, string>((System.Func<UnlockableFactionSpec, string>) (unlockableFaction => unlockableFaction.GetSpec<FactionSpec>().Id)));
+      return string.Join(NewGameStartedReporter.FactionsSeparator, this._factionSpecService.UnlockableFactions.Where(unlockableFaction => !this._factionUnlockingService.IsLocked(unlockableFaction)).Select(unlockableFaction => unlockableFaction.GetSpec<FactionSpec>().Id));
     }
   }
 }

@@ -35,7 +35,7 @@ namespace Timberborn.GameAnalytics
     {
       // Registering with the event bus is what makes OnTutorialStageStarted receive events. _event
       // is created right after registration, so it is null until then.
-      this._eventBus.Register((object) this);
+      this._eventBus.Register(this);
       this._event = this._gameAnalyticsEventFactory.Create(TutorialStageStartedReporter.TutorialStageStartedEventKey);
     }
 
@@ -50,7 +50,7 @@ namespace Timberborn.GameAnalytics
       // stage-started event without a stage throws here.
       string id = tutorialStageStartedEvent.TutorialStage.Id;
       this._event.AddParameter(TutorialStageStartedReporter.TutorialStageIdKey, id);
-      this._analyticsManager.SendEvent((AnalyticsEvent) this._event);
+      this._analyticsManager.SendEvent(this._event);
     }
   }
 }
