@@ -48,8 +48,7 @@ namespace Timberborn.GameAnalytics
         return;
       // Unlike the weather reporter, this does not check TutorialStage for null, so a
       // stage-started event without a stage throws here.
-      string id = tutorialStageStartedEvent.TutorialStage.Id;
-      this._event.AddParameter(TutorialStageStartedReporter.TutorialStageIdKey, id);
+      this._event.AddParameter(TutorialStageStartedReporter.TutorialStageIdKey, tutorialStageStartedEvent.TutorialStage.Id);
       this._analyticsManager.SendEvent(this._event);
     }
   }
