@@ -80,8 +80,7 @@ namespace Timberborn.GameAnalytics
 
     private void SendEvent(GameSceneParameters gameSceneParameters)
     {
-      // The configuration is read only on new games. The shown code does not show whether
-      // loaded-save parameters carry a configuration.
+      // The configuration is read only on new games.
       NewGameConfiguration gameConfiguration = gameSceneParameters.NewGameConfiguration;
       NewGameMode newGameMode = gameConfiguration.NewGameMode;
       this._event.AddParameter(NewGameStartedReporter.FactionKey, gameConfiguration.FactionId);
